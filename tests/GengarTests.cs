@@ -84,6 +84,7 @@ namespace OddishClientUpdater.Tests {
 
                 Assert.Equal (400, Update (null).Code);
                 Assert.Equal (1, ended);
+                Assert.Equal (404, Wait<DownloadTask> (callback => downloader.GetOne ("/download-task", "5", callback, null)).Code);
             } finally {
                 DownloadTaskService.DownloadEnded -= onEnded;
                 DownloadTaskService.DownloadTaskFail -= onFail;

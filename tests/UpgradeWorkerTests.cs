@@ -46,11 +46,7 @@ namespace OddishClientUpdater.Tests {
         }
 
         private static bool IsPlain (string file) {
-            var header = new byte[16];
-            using (var stream = File.OpenRead (file)) {
-                stream.Read (header, 0, 16);
-            }
-            return Encoding.ASCII.GetString (header) == "SQLite format 3\0";
+            return Encoding.ASCII.GetString (File.ReadAllBytes (file), 0, 16) == "SQLite format 3\0";
         }
 
         [Fact]

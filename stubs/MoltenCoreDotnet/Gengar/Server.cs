@@ -22,7 +22,9 @@ namespace MoltenCoreDotnet.Gengar {
 
         private void Listen () {
             while (true) {
-                var pipe = new NamedPipeServerStream (pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                // Asynchronous, so that a write need not wait for the read in progress.
+                var pipe = new NamedPipeServerStream (pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 pipe.WaitForConnection ();
                 new Connection (pipe, router, connection => ConnectionDisconnected?.Invoke (connection));
             }
