@@ -22,7 +22,7 @@ namespace OddishClientLib.Http {
             if (!response.IsSuccessStatusCode) {
                 throw new HttpException ($"GET {url} failed: {(int)response.StatusCode}");
             }
-            var reply = JObject.Parse (System.Text.Encoding.UTF8.GetString (body));
+            var reply = ParseReply (body);
             if (reply.Value<int> ("code") != 0) {
                 throw new HttpException (reply.Value<string> ("message"));
             }
@@ -39,7 +39,7 @@ namespace OddishClientLib.Http {
             content.Headers.ContentDisposition = new ContentDispositionHeaderValue ("attachment") { FileName = file.Filename () };
             var (response, body) = await Send (new HttpRequestMessage (HttpMethod.Post, url) { Content = content }).ConfigureAwait (false);
             if (response.Content.Headers.ContentType?.MediaType == "application/json") {
-                var reply = JObject.Parse (System.Text.Encoding.UTF8.GetString (body));
+                var reply = ParseReply (body);
                 return new FileResponse { Code = reply.Value<int> ("code"), Message = reply.Value<string> ("message") };
             }
             if (!response.IsSuccessStatusCode) {
@@ -49,6 +49,10 @@ namespace OddishClientLib.Http {
                 FileName = response.Content.Headers.ContentDisposition?.FileName?.Trim ('"'),
                 FileStream = new MemoryStream (body)
             };
+        }
+
+        private static JObject ParseReply (byte[] body) {
+            return JObject.Parse (System.Text.Encoding.UTF8.GetString (body));
         }
 
         private async Task<(HttpResponseMessage, byte[])> Send (HttpRequestMessage request) {
