@@ -49,6 +49,7 @@ namespace OddishClientUpdater.Tests {
             Assert.Equal (0, connectedCount);
             Assert.Null (Gengar.Gengar.Instance.GengarConnection);
             Assert.Equal (400, Identify (downloader, "").Code);
+            Assert.Equal (400, Identify (downloader, null).Code);
 
             Assert.Equal (0, Identify (downloader, "1").Code);
             Assert.Equal (1, connectedCount);
@@ -83,6 +84,7 @@ namespace OddishClientUpdater.Tests {
                 Assert.Equal (DownloadTaskFailTypeEnum.NETWORK, failType);
 
                 Assert.Equal (400, Update (null).Code);
+                Assert.Equal (400, Wait<object> (callback => downloader.Update<object> ("/download-task", "5", new { Stage = "bogus" }, callback, null)).Code);
                 Assert.Equal (1, ended);
                 Assert.Equal (404, Wait<DownloadTask> (callback => downloader.GetOne ("/download-task", "5", callback, null)).Code);
             } finally {

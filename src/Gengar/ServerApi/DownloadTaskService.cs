@@ -28,7 +28,7 @@ namespace OddishClientUpdater.Gengar.ServerApi {
 
         /// <summary>
         /// Stage and FailType are checked independently, so one message can raise both a stage
-        /// event and DownloadTaskFail. Only a null entity gets a 400 reply.
+        /// event and DownloadTaskFail. A null entity or a body that fails to deserialize gets a 400 reply.
         /// </summary>
         public static Message Update (Connection connection, Message request) {
             try {
@@ -68,6 +68,7 @@ namespace OddishClientUpdater.Gengar.ServerApi {
                 }
             } catch (Exception e) {
                 System.Console.WriteLine ("[DownloadTaskService] Update err: {0}", e.Message);
+                return new Message (new Error (400, "invaild entity"), "");
             }
             return new Message (Error.Zero (), request.Body);
         }

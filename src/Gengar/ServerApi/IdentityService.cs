@@ -9,12 +9,11 @@ namespace OddishClientUpdater.Gengar.ServerApi {
         public static event AddClientEventHandler AddClient;
 
         /// <summary>
-        /// Registers the sending connection under the given AppId. Only an empty string is
-        /// rejected; a null AppId passes the check and reaches subscribers.
+        /// Registers the sending connection under the given AppId. A null or empty AppId is rejected.
         /// </summary>
         public static Message Create (Connection connection, Message request) {
             var entity = JsonConvert.DeserializeObject<SingleEntity<Identity>>(request.Body);
-            if (entity == null || entity.Entity == null || "" == entity.Entity.AppId) {
+            if (entity == null || entity.Entity == null || string.IsNullOrEmpty (entity.Entity.AppId)) {
                 return new Message (new Error (400, "invaild entity"), "");
             }
             AddClient?.Invoke (entity.Entity.AppId, connection);
