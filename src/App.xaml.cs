@@ -19,6 +19,7 @@ namespace OddishClientUpdater
         public static string appId = "YOUR_APP_ID";
         public static string buildId = "YOUR_BUILD_ID";
         public static string targetPath = "";
+        public static string mewExePath = "";
         public static bool IsAutoExit = false;
 
         private void Application_Startup(object sender, StartupEventArgs e)
@@ -118,6 +119,7 @@ namespace OddishClientUpdater
             targetPath = exeDirectory.Join("Oddish").ToString(true);
 
             var mewExe = exeDirectory.Join("Mew", "MewDownloader.exe");
+            mewExePath = mewExe.ToString(true);
             // Both branches shut down when the file is missing. Only the message differs.
             if (environment.Updater.IsEnableUpdateWhenStartup)
             {

@@ -28,8 +28,7 @@ namespace OddishClientUpdater
 
             Gengar.Gengar.Instance.Init(OnMewDownloaderConnected);
 
-            var mewExe = OddishClientLib.OddishPath.ExeDir().Parent().Join("Mew", "MewDownloader.exe");
-            Process.Start(mewExe.ToString(true), Gengar.Gengar.PipeName);
+            Process.Start(App.mewExePath, Gengar.Gengar.PipeName);
         }
 
         private void OnMewDownloaderConnected()
