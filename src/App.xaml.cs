@@ -145,8 +145,7 @@ namespace OddishClientUpdater
             Current.Exit += Application_Exit;
 
             // 程序一启动就显示主窗体
-            MainWindow mainWindow = new MainWindow();
-            Current.MainWindow = mainWindow;
+            Current.MainWindow = new MainWindow();
             Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
 
             Current.MainWindow.Show(); // 显示主窗口
